@@ -608,7 +608,7 @@ public class SaveGameMenu : Script
             UIMenuItem SavePedAs = new UIMenuItem("Save outfit as :");
             PedList = GetAllPathFiles(CustomOutfitPath);
 
-            if (PedList == null)
+            if (PedList.Count == 0)
             {
                 Main.EnsureIniFileExists(CustomOutfitPath + "Default Outfit.ini", false);
                 PedList = GetAllPathFiles(CustomOutfitPath);
@@ -1571,7 +1571,7 @@ public class SaveGameMenu : Script
                         blendMenuMenu.AddItem(VariationItem);
 
                         List<dynamic> OpacityItems = Enumerable.ToList<dynamic>(Enumerable.Select<int, string>(Enumerable.Range(0, 101), new System.Func<int, string>(i => (i * 0.01f).ToString("0.00"))));
-                        int actualOpacityValue = OpacityItems.IndexOf(blendMenu.Value.Item3);
+                        int actualOpacityValue = OpacityItems.IndexOf(blendMenu.Value.Item3.ToString("0.00"));
                         OpacityItem = new UIMenuListItem("Opacity", OpacityItems, actualOpacityValue);
                         blendMenuMenu.AddItem(OpacityItem);
 

@@ -36,6 +36,7 @@ static partial class TattooMenu
         SaveGameMenu._ps_TAD_R_Arm.MenuItems.Clear();
         SaveGameMenu._ps_TAD_L_Leg.MenuItems.Clear();
         SaveGameMenu._ps_TAD_R_Leg.MenuItems.Clear();
+        SaveGameMenu._ps_TAD_HairDecals.MenuItems.Clear();
         foreach (var overlay in jsonData?.PedDecalOverlays?.Ped)
         {
             // Only the JSON entry whose upper-cased name equals the current character model is

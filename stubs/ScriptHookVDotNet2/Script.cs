@@ -69,11 +69,11 @@ namespace GTA
             else keys[at] = (keys[at].Key, value);
         }
 
-        public string GetValue(string section, string key)
+        public string GetValue(string section, string key, string defaultValue = null)
         {
             var keys = Section(section, false);
             int at = keys?.FindIndex(k => string.Equals(k.Key, key, StringComparison.OrdinalIgnoreCase)) ?? -1;
-            return at < 0 ? null : keys[at].Value;
+            return at < 0 ? defaultValue : keys[at].Value;
         }
 
         public T GetValue<T>(string section, string key, T defaultValue)
