@@ -17,12 +17,11 @@ namespace GTA
 
     public sealed class Weapon
     {
-        private readonly Ped owner;
         private bool infiniteAmmo;
         internal readonly HashSet<uint> Components = new HashSet<uint>();
         internal readonly Dictionary<uint, int> ComponentTints = new Dictionary<uint, int>();
 
-        internal Weapon(Ped owner, WeaponHash hash) { this.owner = owner; Hash = hash; }
+        internal Weapon(WeaponHash hash) { Hash = hash; }
 
         public WeaponHash Hash { get; }
         public int Ammo { get; set; }
@@ -56,7 +55,7 @@ namespace GTA
         {
             get
             {
-                if (!weapons.TryGetValue(hash, out Weapon weapon)) weapons[hash] = weapon = new Weapon(owner, hash);
+                if (!weapons.TryGetValue(hash, out Weapon weapon)) weapons[hash] = weapon = new Weapon(hash);
                 return weapon;
             }
         }
