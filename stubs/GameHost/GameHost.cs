@@ -64,7 +64,7 @@ namespace GTA
                     float[] xyz = words[1].Split(' ').Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
                     GameState.Waypoint = new Vector3(xyz[0], xyz[1], xyz[2]);
                 }
-                else if (Enum.TryParse(words[0], out Keys key) && words[0].Length > 0)
+                else if (Enum.TryParse(words[0], out Keys key))
                 {
                     if (key == Keys.Escape && GameState.KeyboardOpen)
                     {
