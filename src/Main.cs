@@ -23,6 +23,11 @@ public class Main : Script
         "Struts", "ArchCover", "Aerials", "Trim", "Tank", "Windows", "Livery"
     };
 
+    private readonly Dictionary<string, string> weatherTypeNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+    {
+        { "Raining", "RAIN" }, { "ThunderStorm", "THUNDER" }, { "Snowing", "SNOW" }, { "Christmas", "XMAS" }
+    };
+
     public static Model moddel;
 
     internal static Dictionary<string, Dictionary<string, string>> defaultValues = new Dictionary<string, Dictionary<string, string>>()
@@ -602,7 +607,8 @@ public class Main : Script
             SettingsData.SetValue("VEHICLE", "Rim_Color", vehicle.RimColor);
             SettingsData.SetValue("VEHICLE", "Pearlescent_Color", vehicle.PearlescentColor);
             SettingsData.SetValue("VEHICLE", "Tire_Smoke_Color", vehicle.TireSmokeColor);
-            SettingsData.SetValue("VEHICLE", "Livery", vehicle.Livery);
+            // The paint livery has its own key: "Livery" holds the livery mod, written by the loop above.
+            SettingsData.SetValue("VEHICLE", "Paint_Livery", vehicle.Livery);
             SettingsData.SetValue("VEHICLE", "turbo", vehicle.IsToggleModOn(VehicleToggleMod.Turbo));
             SettingsData.SetValue("VEHICLE", "xenon", vehicle.IsToggleModOn(VehicleToggleMod.XenonHeadlights));
             // The xenon colour is written only when xenon is on, so an older value can stay in the
@@ -736,7 +742,7 @@ public class Main : Script
                 // Livery is only set on models that have liveries.
                 if (currentVehicle.LiveryCount > 0)
                 {
-                    currentVehicle.Livery = SettingsData.GetValue("VEHICLE", "Livery", -1);
+                    currentVehicle.Livery = SettingsData.GetValue("VEHICLE", "Paint_Livery", -1);
                 }
 
                 
@@ -913,18 +919,19 @@ public class Main : Script
 
     /// <summary>
     /// Rebuilds the arsenal from the WEAPON strings. Splitting "True/250/0/COMP/2/" gives six parts
-    /// with a trailing "". Index 1 is the ammo and index 2 the weapon tint. Parts from index 3 up
-    /// to Length - 3 are fitted as components. At the last index, the component two places back
-    /// gets the tint one place back.
+    /// with a trailing "". Index 1 is the ammo and index 2 the weapon tint. From index 3 up to
+    /// Length - 3, components and their tints alternate: each component, at an odd index, is
+    /// fitted, and at each odd index from 5 the component two places back gets the tint one place
+    /// back.
     /// </summary>
     internal void LoadWeaponSettings()
     {
         Ped player = Game.Player.Character;
         foreach (WeaponHash w in Enum.GetValues(typeof(WeaponHash)))
         {
-            string[] weaponInfos = SettingsData.GetValue("WEAPON", w.ToString(), "-1").Split('/');
-            // Any value other than "False" counts as owned. That includes the "-1" fallback for a
-            // weapon missing from the file, which splits to a single part.
+            string[] weaponInfos = SettingsData.GetValue("WEAPON", w.ToString(), "False").Split('/');
+            // Any value other than "False" counts as owned. A weapon missing from the file falls
+            // back to "False", so it is not given.
             if (weaponInfos[0] != "False")
             {
                 // The weapon is given with 0 ammo, and the exact saved count is then set through
@@ -935,13 +942,13 @@ public class Main : Script
                 int lenght = weaponInfos.Length;
                 for (int i = 0; i < lenght; i++)
                 {
-                    if (i >= 3 && i < lenght - 2)
+                    if (i >= 3 && i < lenght - 2 && i % 2 == 1)
                     {
                         player.Weapons[w].SetComponent((WeaponComponent)Enum.Parse(typeof(WeaponComponent), weaponInfos[i]),
                             true);
                     }
 
-                    if (i == lenght - 1)
+                    if (i >= 5 && i % 2 == 1)
                     {
                         WeaponComponent currentcomp =
                             (WeaponComponent)Enum.Parse(typeof(WeaponComponent), weaponInfos[i - 2]);
@@ -1125,7 +1132,9 @@ public class Main : Script
             SettingsData.GetValue("GAME_TIME", "MINUTE", 0),
             SettingsData.GetValue("GAME_TIME", "SECOND", 0));
 
-        Function.Call(Hash.SET_WEATHER_TYPE_NOW_PERSIST, SettingsData.GetValue("GAME_TIME", "WEATHER", "Clouds"));
+        // The file holds World.Weather names; the game knows four of them under other names.
+        string weather = SettingsData.GetValue("GAME_TIME", "WEATHER", "Clouds");
+        Function.Call(Hash.SET_WEATHER_TYPE_NOW_PERSIST, weatherTypeNames.TryGetValue(weather, out string weatherType) ? weatherType : weather);
 
         // Z is lowered by 1 from the saved value.
         Player.Position = new Vector3(SettingsData.GetValue("POSITION", "POS_X", 0f),
@@ -1197,8 +1206,10 @@ public class Main : Script
                 0);
         }
 
-        // Slots 3 and 4 go back to game prop ids 6 and 7, matching SavePedInfos. The loop above
-        // also applied them to ids 3 and 4.
+        // Slots 3 and 4 go back to game prop ids 6 and 7, matching SavePedInfos, and are cleared
+        // first like the others. The loop above also applied them to ids 3 and 4.
+        Function.Call(Hash.CLEAR_PED_PROP, Player, 6);
+        Function.Call(Hash.CLEAR_PED_PROP, Player, 7);
         Function.Call(Hash.SET_PED_PROP_INDEX, Player, 6, SavedPropsVariations[3], SavedPropsTextureVariations[3],
             0);
         Function.Call(Hash.SET_PED_PROP_INDEX, Player, 7, SavedPropsVariations[4], SavedPropsTextureVariations[4],

@@ -1170,16 +1170,16 @@ public class SaveGameMenu : Script
         {
             if (checked_)
             {
-                if (!selectedValue.Contains(selectedOverlay.Text + "/"))
+                if (!("/" + selectedValue).Contains("/" + selectedOverlay.Text + "/"))
                 {
                     SettingsData.SetValue(valueType, zoneName, selectedValue + selectedOverlay.Text + "/");
                 }
             }
             else
             {
-                if (selectedValue.Contains(selectedOverlay.Text + "/"))
+                if (("/" + selectedValue).Contains("/" + selectedOverlay.Text + "/"))
                 {
-                    string @new = selectedValue.Replace(selectedOverlay.Text + "/", string.Empty);
+                    string @new = ("/" + selectedValue).Replace("/" + selectedOverlay.Text + "/", "/").Substring(1);
                     SettingsData.SetValue(valueType, zoneName, @new);
                 }
             }
@@ -1809,28 +1809,28 @@ public class SaveGameMenu : Script
                     case "Variation":
                         {
                             string actualName = pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item1;
-                            value = CustomPedData.GetValue("PEDHEADOVERLAYPARTS", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == menuItem.Text).Value.Item2);
+                            value = CustomPedData.GetValue("PEDHEADOVERLAYPARTS", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item2);
                             SettingsData.SetValue("PEDHEADOVERLAYPARTS", actualName, value);
                             break;
                         }
                     case "Opacity":
                         {
                             string actualName = pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item1;
-                            value = CustomPedData.GetValue("OVERLAYSOPACITY", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == menuItem.Text).Value.Item3);
+                            value = CustomPedData.GetValue("OVERLAYSOPACITY", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item3);
                             SettingsData.SetValue("OVERLAYSOPACITY", actualName, value);
                             break;
                         }
                     case "Color 1":
                         {
                             string actualName = pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item1;
-                            value = CustomPedData.GetValue("OVERLAYSCOL1", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == menuItem.Text).Value.Item5);
+                            value = CustomPedData.GetValue("OVERLAYSCOL1", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item5);
                             SettingsData.SetValue("OVERLAYSCOL1", actualName, value);
                             break;
                         }
                     case "Color 2":
                         {
                             string actualName = pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item1;
-                            value = CustomPedData.GetValue("OVERLAYSCOL2", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == menuItem.Text).Value.Item6);
+                            value = CustomPedData.GetValue("OVERLAYSCOL2", actualName, pedFaceOverlayParts.FirstOrDefault(kv => kv.Key == parentMenuType).Value.Item6);
                             SettingsData.SetValue("OVERLAYSCOL2", actualName, value);
                             break;
                         }

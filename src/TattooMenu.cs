@@ -86,10 +86,10 @@ static partial class TattooMenu
                                     break;
                             }
                             // The saved value for a zone is a single string. A checkbox is ticked
-                            // when that string contains the item's caption, so several captions
-                            // can be stored under one key.
+                            // when the item's caption is one of its "/"-ended names, so several
+                            // captions can be stored under one key.
                             string FormattedCaption = SaveGameMenu.SettingsData.GetValue("tattoos",key,"");
-                            if (FormattedCaption.Contains(UIItem.Text)) // Vérifier s'il était coché
+                            if (("/" + FormattedCaption).Contains("/" + UIItem.Text + "/")) // Vérifier s'il était coché
                             {
                                 UIItem.Checked = true;
                             }
@@ -114,7 +114,7 @@ static partial class TattooMenu
                                 {
                                     SaveGameMenu._ps_TAD_HairDecals.AddItem(UIItem);
                                     string FormattedCaption = SaveGameMenu.SettingsData.GetValue("HairDecals",key,"");
-                                    if (FormattedCaption.Contains(UIItem.Text)) // Vérifier s'il était coché
+                                    if (("/" + FormattedCaption).Contains("/" + UIItem.Text + "/")) // Vérifier s'il était coché
                                     {
                                         UIItem.Checked = true;
                                     }
@@ -163,7 +163,7 @@ static partial class TattooMenu
                         foreach (var item in zone.Overlays)
                         {
                             var JSONChecked = SaveGameMenu.SettingsData.GetValue("TATTOOS",key,"");
-                            if (JSONChecked.Contains(item.Caption)) // Vérifier s'il était coché
+                            if (("/" + JSONChecked).Contains("/" + item.Caption + "/")) // Vérifier s'il était coché
                             {
                                 // The game identifies decorations by hash, so the collection name
                                 // and the overlay name are each hashed before the call.
@@ -187,7 +187,7 @@ static partial class TattooMenu
                                 var JSONChecked = SaveGameMenu.SettingsData.GetValue("HairDecals",key,"");
                                 // Matches on the saved hair-decal string for this zone in the same
                                 // way the menu ticks its checkboxes.
-                                if (JSONChecked.Contains(item.Caption)) // Vérifier s'il était coché
+                                if (("/" + JSONChecked).Contains("/" + item.Caption + "/")) // Vérifier s'il était coché
                                 {
                                     uint colHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Collection);
                                     uint cachetHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Name);

@@ -65,13 +65,18 @@ namespace GTA.Native
                     break;
                 case Hash.SET_CLOCK_TIME: World.CurrentDate = World.CurrentDate.Date + new TimeSpan(Int(0), Int(1), Int(2)); break;
                 case Hash.SET_WEATHER_TYPE_NOW_PERSIST:
-                    if (Enum.TryParse((string)args[0].Value, true, out Weather weather)) World.Weather = weather;
+                    // The game takes its own weather type names, in any case, and ignores any other name.
+                    string type = ((string)args[0].Value).ToUpperInvariant();
+                    if (World.WeatherTypes.Contains(type)) World.WeatherType = type;
                     break;
 
                 case Hash.SET_PED_COMPONENT_VARIATION: P().Drawables[Int(1)] = Int(2); P().Textures[Int(1)] = Int(3); break;
                 case Hash.GET_PED_DRAWABLE_VARIATION: return P().Drawables[Int(1)];
                 case Hash.GET_PED_TEXTURE_VARIATION: return P().Textures[Int(1)];
-                case Hash.SET_PED_PROP_INDEX: P().Props[Int(1)] = Int(2); P().PropTextures[Int(1)] = Int(2) < 0 ? -1 : Int(3); break;
+                // A prop is removed only by CLEAR_PED_PROP: setting drawable -1 leaves the slot as it is.
+                case Hash.SET_PED_PROP_INDEX:
+                    if (Int(2) >= 0) { P().Props[Int(1)] = Int(2); P().PropTextures[Int(1)] = Int(3); }
+                    break;
                 case Hash.CLEAR_PED_PROP: P().Props[Int(1)] = P().PropTextures[Int(1)] = -1; break;
                 case Hash.GET_PED_PROP_INDEX: return P().Props[Int(1)];
                 case Hash.GET_PED_PROP_TEXTURE_INDEX: return P().PropTextures[Int(1)];

@@ -226,7 +226,8 @@ namespace GTA
         }
 
         public int LiveryCount => 3;
-        public int Livery { get; set; } = -1;
+        private int livery = -1;
+        public int Livery { get => livery; set { livery = value; GameState.Log($"{this}.Livery = {value}"); } }
         public VehicleWheelType WheelType { get; set; } = VehicleWheelType.SUV;
         public VehicleColor PrimaryColor { get; set; }
         public VehicleColor SecondaryColor { get; set; }
@@ -272,7 +273,11 @@ namespace GTA
         public override string ToString() => "Blip " + id;
     }
 
-    public enum Weather { Clear = 1, Clouds = 2 }
+    public enum Weather
+    {
+        Unknown = -1, ExtraSunny, Clear, Clouds, Smog, Foggy, Overcast, Raining, ThunderStorm, Clearing, Neutral,
+        Snowing, Blizzard, Snowlight, Christmas, Halloween
+    }
     public enum MarkerType { }
 
     public static class World
@@ -280,7 +285,15 @@ namespace GTA
         private static readonly List<Vehicle> vehicles = new List<Vehicle>();
 
         public static DateTime CurrentDate { get; internal set; } = new DateTime(2014, 1, 1, 12, 0, 0);
-        public static Weather Weather { get; internal set; } = Weather.Clear;
+        // The game's weather type names, in the order of the Weather members, and the current one.
+        internal static readonly string[] WeatherTypes =
+        {
+            "EXTRASUNNY", "CLEAR", "CLOUDS", "SMOG", "FOGGY", "OVERCAST", "RAIN", "THUNDER", "CLEARING", "NEUTRAL",
+            "SNOW", "BLIZZARD", "SNOWLIGHT", "XMAS", "HALLOWEEN"
+        };
+        internal static string WeatherType = "CLEAR";
+
+        public static Weather Weather => (Weather)Array.IndexOf(WeatherTypes, WeatherType);
 
         public static Vehicle CreateVehicle(Model model, Vector3 position)
         {

@@ -14,7 +14,7 @@ public class SaveRestoreTests
         "PEDMODEL", "MODEL", "0x705E61F2", "DRAWABLES", "HAIR", "2", "DRAWABLES_TEXTURES", "HAIR", "1",
         "PROPS", "WATCHES", "2", "PROPSTEXTURES", "WATCHES", "1",
         "WEAPON", "Pistol", "True/45/3/AtPiFlsh/2/", "WEAPON", "InHandsWeap", "Pistol",
-        "VEHICLE", "IS_IN_VEH", "1", "VEHICLE", "MODEL", "0xB779A091", "VEHICLE", "ENGINE", "3", "VEHICLE", "LIVERY", "2",
+        "VEHICLE", "IS_IN_VEH", "1", "VEHICLE", "MODEL", "0xB779A091", "VEHICLE", "ENGINE", "3", "VEHICLE", "LIVERY", "2", "VEHICLE", "PAINT_LIVERY", "1",
         "VEHICLE", "COL_1", "MetallicBlack", "VEHICLE", "COL_1_RGB", "Color [A=255, R=10, G=20, B=30]",
         "VEHICLE", "NEON_L", "True", "VEHICLE", "XENON", "True", "VEHICLE", "XENON_COL", "5", "VEHICLE", "EXTRAS", "1/3/",
         "VEHICLE", "WHEEL_TYPE", "Muscle"
@@ -41,7 +41,7 @@ public class SaveRestoreTests
             "SET_PED_HEAD_OVERLAY_TINT Ped 1 4 2 0 0", "Ped 1.Weapons.Give Pistol 0", "SET_PED_AMMO Ped 1 453432689 45",
             "SET_PED_WEAPON_COMPONENT_TINT_INDEX 1 453432689 899381934 2", "SET_CURRENT_PED_WEAPON Ped 1 453432689 True",
             "World.CreateVehicle 0xB779A091 X:100.5 Y:200.25 Z:29", "Ped 1.SetIntoVehicle Vehicle 2 Driver",
-            "SET_VEHICLE_MOD Vehicle 2 11 3 False", "SET_VEHICLE_MOD Vehicle 2 48 2 False",
+            "SET_VEHICLE_MOD Vehicle 2 11 3 False", "SET_VEHICLE_MOD Vehicle 2 48 2 False", "Vehicle 2.Livery = 1",
             "SET_VEHICLE_CUSTOM_PRIMARY_COLOUR Vehicle 2 10 20 30", "SET_VEHICLE_NEON_LIGHT_ENABLED Vehicle 2 0 True",
             "Vehicle 2.ToggleMod XenonHeadlights True", "SET_VEHICLE_XENON_LIGHTS_COLOR Vehicle 2 5",
             "Vehicle 2.ToggleExtra 1 True", "Vehicle 2.ToggleExtra 3 True");
@@ -85,12 +85,17 @@ public class SaveRestoreTests
     public void WeaponStringsRoundTripForEachKindOfWeapon()
     {
         var game = new GameRun("WEAPON", "Pistol", "True/45/3/AtPiFlsh/2/", "WEAPON", "SMG", "True/120/1/", "WEAPON", "Knife", "False/-1/-1/-1/");
+        // A weapon missing from the file is not owned.
+        string ini = game.PathOf("scripts/SaveGame.ini");
+        File.WriteAllLines(ini, File.ReadAllLines(ini).Where(l => !l.StartsWith("Bat =")));
         game.Run("wait 0.8");
         Assert.Equal("True/45/3/AtPiFlsh/2/", game.Ini("WEAPON", "Pistol"));
         Assert.Equal("True/120/1/", game.Ini("WEAPON", "SMG"));
         Assert.Equal("False/-1/-1/-1/", game.Ini("WEAPON", "Knife"));
         Assert.Equal("True/1/0/", game.Ini("WEAPON", "Unarmed"));
         Assert.DoesNotContain("Give Knife", game.Natives);
+        Assert.Equal("False/-1/-1/-1/", game.Ini("WEAPON", "Bat"));
+        Assert.DoesNotContain("Give Bat", game.Natives);
     }
 
     [Fact]
