@@ -37,7 +37,7 @@ static partial class TattooMenu
         SaveGameMenu._ps_TAD_L_Leg.MenuItems.Clear();
         SaveGameMenu._ps_TAD_R_Leg.MenuItems.Clear();
         SaveGameMenu._ps_TAD_HairDecals.MenuItems.Clear();
-        foreach (var overlay in jsonData?.PedDecalOverlays?.Ped)
+        foreach (var overlay in jsonData.PedDecalOverlays.Ped)
         {
             // Only the JSON entry whose upper-cased name equals the current character model is
             // used. Entries for other models are skipped, so the menus show only overlays that fit
@@ -52,32 +52,32 @@ static partial class TattooMenu
                     {
                         foreach (var item in zone.Overlays)
                         {
-                            UIMenuCheckboxItem UIItem = new UIMenuCheckboxItem(item.Caption, false);
+                            UIMenuCheckboxItem checkboxItem = new UIMenuCheckboxItem(item.Caption, false);
                             switch (key)
                             {
                                 case "ZONE_HEAD":
-                                    SaveGameMenu._ps_TAD_Head.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_Head.AddItem(checkboxItem);
                                     break;
                                 case "ZONE_NECK":
-                                    SaveGameMenu._ps_TAD_Neck.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_Neck.AddItem(checkboxItem);
                                     break;
                                 case "ZONE_BACK":
-                                    SaveGameMenu._ps_TAD_Back.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_Back.AddItem(checkboxItem);
                                     break;
                                 case "ZONE_TORSO":
-                                    SaveGameMenu._ps_TAD_Torso.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_Torso.AddItem(checkboxItem);
                                     break;
                                 case "ZONE_LEFT_ARM":
-                                    SaveGameMenu._ps_TAD_L_Arm.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_L_Arm.AddItem(checkboxItem);
                                     break;
                                 case "ZONE_RIGHT_ARM":
-                                    SaveGameMenu._ps_TAD_R_Arm.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_R_Arm.AddItem(checkboxItem);
                                     break;
                                 case "ZONE_LEFT_LEG":
-                                    SaveGameMenu._ps_TAD_L_Leg.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_L_Leg.AddItem(checkboxItem);
                                     break;
                                 case "ZONE_RIGHT_LEG":
-                                    SaveGameMenu._ps_TAD_R_Leg.AddItem(UIItem);
+                                    SaveGameMenu._ps_TAD_R_Leg.AddItem(checkboxItem);
                                     break;
                                 // Zone keys outside these eight names get no submenu. Their item
                                 // is still created and checked against the saved value, but it
@@ -88,10 +88,10 @@ static partial class TattooMenu
                             // The saved value for a zone is a single string. A checkbox is ticked
                             // when the item's caption is one of its "/"-ended names, so several
                             // captions can be stored under one key.
-                            string FormattedCaption = SaveGameMenu.SettingsData.GetValue("tattoos",key,"");
-                            if (("/" + FormattedCaption).Contains("/" + UIItem.Text + "/")) // Vérifier s'il était coché
+                            string savedCaptions = SaveGameMenu.SettingsData.GetValue("tattoos",key,"");
+                            if (("/" + savedCaptions).Contains("/" + checkboxItem.Text + "/")) // Vérifier s'il était coché
                             {
-                                UIItem.Checked = true;
+                                checkboxItem.Checked = true;
                             }
                         }
                     }
@@ -106,17 +106,17 @@ static partial class TattooMenu
                         {
                             foreach (var item in zone.Overlays)
                             {
-                                UIMenuCheckboxItem UIItem = new UIMenuCheckboxItem(item.Caption, false);
+                                UIMenuCheckboxItem checkboxItem = new UIMenuCheckboxItem(item.Caption, false);
                                 // Only hair decals under ZONE_HEAD are listed. They all go into
                                 // the single hair-decal submenu, and entries from other zones are
                                 // ignored.
                                 if (key == "ZONE_HEAD")
                                 {
-                                    SaveGameMenu._ps_TAD_HairDecals.AddItem(UIItem);
-                                    string FormattedCaption = SaveGameMenu.SettingsData.GetValue("HairDecals",key,"");
-                                    if (("/" + FormattedCaption).Contains("/" + UIItem.Text + "/")) // Vérifier s'il était coché
+                                    SaveGameMenu._ps_TAD_HairDecals.AddItem(checkboxItem);
+                                    string savedCaptions = SaveGameMenu.SettingsData.GetValue("HairDecals",key,"");
+                                    if (("/" + savedCaptions).Contains("/" + checkboxItem.Text + "/")) // Vérifier s'il était coché
                                     {
-                                        UIItem.Checked = true;
+                                        checkboxItem.Checked = true;
                                     }
                                 }
                             }
@@ -149,7 +149,7 @@ static partial class TattooMenu
             return;
         }
 
-        foreach (var overlay in jsonData?.PedDecalOverlays?.Ped)
+        foreach (var overlay in jsonData.PedDecalOverlays.Ped)
         {
             if (overlay.Name.ToUpper() == Game.Player.Character.Model)
             {
@@ -162,14 +162,14 @@ static partial class TattooMenu
                     {
                         foreach (var item in zone.Overlays)
                         {
-                            var JSONChecked = SaveGameMenu.SettingsData.GetValue("TATTOOS",key,"");
-                            if (("/" + JSONChecked).Contains("/" + item.Caption + "/")) // Vérifier s'il était coché
+                            var savedCaptions = SaveGameMenu.SettingsData.GetValue("TATTOOS",key,"");
+                            if (("/" + savedCaptions).Contains("/" + item.Caption + "/")) // Vérifier s'il était coché
                             {
                                 // The game identifies decorations by hash, so the collection name
                                 // and the overlay name are each hashed before the call.
                                 uint colHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Collection);
-                                uint cachetHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Name);
-                                Function.Call(Hash._SET_PED_DECORATION, Game.Player.Character, colHash, cachetHash);
+                                uint overlayHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Name);
+                                Function.Call(Hash._SET_PED_DECORATION, Game.Player.Character, colHash, overlayHash);
                             }
                         }
                     }
@@ -184,16 +184,16 @@ static partial class TattooMenu
                         {
                             foreach (var item in zone.Overlays)
                             {
-                                var JSONChecked = SaveGameMenu.SettingsData.GetValue("HairDecals",key,"");
+                                var savedCaptions = SaveGameMenu.SettingsData.GetValue("HairDecals",key,"");
                                 // Matches on the saved hair-decal string for this zone in the same
                                 // way the menu ticks its checkboxes.
-                                if (("/" + JSONChecked).Contains("/" + item.Caption + "/")) // Vérifier s'il était coché
+                                if (("/" + savedCaptions).Contains("/" + item.Caption + "/")) // Vérifier s'il était coché
                                 {
                                     uint colHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Collection);
-                                    uint cachetHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Name);
+                                    uint overlayHash = Function.Call<uint>(Hash.GET_HASH_KEY, item.Name);
                                     // Hair decals use the facial-decoration call, so the facial
                                     // clear above also removes them.
-                                    Function.Call(Hash._SET_PED_FACIAL_DECORATION, Game.Player.Character, colHash, cachetHash);
+                                    Function.Call(Hash._SET_PED_FACIAL_DECORATION, Game.Player.Character, colHash, overlayHash);
                                 }
                             }
                         }
