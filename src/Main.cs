@@ -28,7 +28,7 @@ public class Main : Script
         { "Raining", "RAIN" }, { "ThunderStorm", "THUNDER" }, { "Snowing", "SNOW" }, { "Christmas", "XMAS" }
     };
 
-    public static Model moddel;
+    public static Model pedModel;
 
     internal static Dictionary<string, Dictionary<string, string>> defaultValues = new Dictionary<string, Dictionary<string, string>>()
     {
@@ -517,14 +517,14 @@ public class Main : Script
 
     /// <summary>
     /// The defaults must be ensured before loading, otherwise the first load would read an empty or
-    /// missing file. Interval 200 runs onTick about five times a second.
+    /// missing file. Interval 200 runs OnTick about five times a second.
     /// </summary>
     public Main()
     {
         EnsureIniFileExists($@"scripts//SaveGame.ini");
         SettingsData = GTA.ScriptSettings.Load($@"scripts//SaveGame.ini");
         KeyDown += OnKeyDown;
-        Tick += onTick;
+        Tick += OnTick;
         Interval = 200;
     }
     private void OnKeyDown(object sender, KeyEventArgs e)
@@ -590,8 +590,8 @@ public class Main : Script
             // index runs past the end.
             foreach (VehicleMod mod in Enum.GetValues(typeof(VehicleMod)))
             {
-                int SavedMods = vehicle.GetMod(mod);
-                SettingsData.SetValue("VEHICLE", modCategories[value], SavedMods);
+                int modIndex = vehicle.GetMod(mod);
+                SettingsData.SetValue("VEHICLE", modCategories[value], modIndex);
                 value++;
             }
 
@@ -619,16 +619,16 @@ public class Main : Script
                     Function.Call<int>(Hash.GET_VEHICLE_XENON_LIGHTS_COLOR, vehicle));
             }
 
-            // Neon slots 0 to 3 map in order to neonindex: left, right, front, back.
-            for (int index = 0; index < 4; index++)
+            // Neon slots 0 to 3 map in order to neonKeys: left, right, front, back.
+            for (int index = 0; index < neonKeys.Length; index++)
             {
                 if (Function.Call<bool>(Hash.GET_VEHICLE_NEON_LIGHT_ENABLED, vehicle, index))
                 {
-                    SettingsData.SetValue("VEHICLE", neonindex[index], true);
+                    SettingsData.SetValue("VEHICLE", neonKeys[index], true);
                 }
                 else
                 {
-                    SettingsData.SetValue("VEHICLE", neonindex[index], false);
+                    SettingsData.SetValue("VEHICLE", neonKeys[index], false);
                 }
             }
 
@@ -637,19 +637,19 @@ public class Main : Script
 
             // Only extras that exist and are switched on are stored, each followed by a slash. For
             // example, extras 1 and 3 on give "1/3/". No extras on gives "".
-            string extraschar = "";
+            string extras = "";
             for (int i = 0; i < 20; i++)
             {
                 if (vehicle.ExtraExists(i))
                 {
                     if (vehicle.IsExtraOn(i))
                     {
-                        extraschar += i.ToString() + "/";
+                        extras += i.ToString() + "/";
                     }
                 }
             }
 
-            SettingsData.SetValue("VEHICLE", "extras", extraschar);
+            SettingsData.SetValue("VEHICLE", "extras", extras);
         }
         else
         {
@@ -660,7 +660,7 @@ public class Main : Script
     /// Key names for neon slots 0 to 3, shared by the save and load loops so both use the same
     /// order.
     /// </summary>
-    private readonly string[] neonindex = new string[4]
+    private readonly string[] neonKeys = new string[4]
     {
         "neon_l",
         "neon_r",
@@ -683,9 +683,9 @@ public class Main : Script
             Vehicle[] nearbyVehs = World.GetNearbyVehicles(player, 15);
             if (nearbyVehs.Length != 0)
             {
-                foreach (Vehicle deletveh in nearbyVehs)
+                foreach (Vehicle nearbyVeh in nearbyVehs)
                 {
-                    deletveh.Delete();
+                    nearbyVeh.Delete();
                 }
             }
 
@@ -703,10 +703,10 @@ public class Main : Script
             // The heading may have been written with a comma decimal separator, depending on the
             // culture used when saving. The comma is replaced and the value is parsed invariantly,
             // so "239,6775" reads as 239.6775. If parsing fails, the heading is 0.
-            string headervehstr = SettingsData.GetValue("VEHICLE", "heading", 0f).ToString().Replace(',', '.');
-            float HeadingVehSet;
-            float.TryParse(headervehstr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out HeadingVehSet);
-            vehicle.Heading = HeadingVehSet;
+            string headingText = SettingsData.GetValue("VEHICLE", "heading", 0f).ToString().Replace(',', '.');
+            float heading;
+            float.TryParse(headingText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out heading);
+            vehicle.Heading = heading;
             
             player.SetIntoVehicle(vehicle, VehicleSeat.Driver);
 
@@ -787,39 +787,39 @@ public class Main : Script
                 // if the car had it off when saved.
                 currentVehicle.ToggleMod(VehicleToggleMod.TireSmoke, true);
 
-                string col_smoke = SettingsData.GetValue("VEHICLE", "Tire_Smoke_Color", "");
-                Match col_smoke_m = Regex.Match(col_smoke, @"A=(\d+), R=(\d+), G=(\d+), B=(\d+)");
-                if (col_smoke_m.Success)
+                string smokeCol = SettingsData.GetValue("VEHICLE", "Tire_Smoke_Color", "");
+                Match smokeCol_m = Regex.Match(smokeCol, @"A=(\d+), R=(\d+), G=(\d+), B=(\d+)");
+                if (smokeCol_m.Success)
                 {
-                    int col1_r = int.Parse(col_smoke_m.Groups[2].Value);
-                    int col1_g = int.Parse(col_smoke_m.Groups[3].Value);
-                    int col1_b = int.Parse(col_smoke_m.Groups[4].Value);
+                    int smoke_r = int.Parse(smokeCol_m.Groups[2].Value);
+                    int smoke_g = int.Parse(smokeCol_m.Groups[3].Value);
+                    int smoke_b = int.Parse(smokeCol_m.Groups[4].Value);
 
-                    Function.Call(Hash.SET_VEHICLE_TYRE_SMOKE_COLOR, currentVehicle, col1_r, col1_g, col1_b);
+                    Function.Call(Hash.SET_VEHICLE_TYRE_SMOKE_COLOR, currentVehicle, smoke_r, smoke_g, smoke_b);
                 }
 
                 // Neon Light
-                for (int i2 = 0; i2 < 4; i2++)
+                for (int index = 0; index < neonKeys.Length; index++)
                 {
-                    if (SettingsData.GetValue("VEHICLE", neonindex[i2], false))
+                    if (SettingsData.GetValue("VEHICLE", neonKeys[index], false))
                     {
-                        Function.Call(Hash.SET_VEHICLE_NEON_LIGHT_ENABLED, currentVehicle, i2, true);
+                        Function.Call(Hash.SET_VEHICLE_NEON_LIGHT_ENABLED, currentVehicle, index, true);
                     }
                     else
                     {
-                        Function.Call(Hash.SET_VEHICLE_NEON_LIGHT_ENABLED, currentVehicle, i2, false);
+                        Function.Call(Hash.SET_VEHICLE_NEON_LIGHT_ENABLED, currentVehicle, index, false);
                     }
                 }
 
-                string NCol_smoke = SettingsData.GetValue("VEHICLE", "neon_col", "");
-                Match NCol_smoke_m = Regex.Match(NCol_smoke, @"A=(\d+), R=(\d+), G=(\d+), B=(\d+)");
-                if (NCol_smoke_m.Success)
+                string neonCol = SettingsData.GetValue("VEHICLE", "neon_col", "");
+                Match neonCol_m = Regex.Match(neonCol, @"A=(\d+), R=(\d+), G=(\d+), B=(\d+)");
+                if (neonCol_m.Success)
                 {
-                    int col1_r = int.Parse(NCol_smoke_m.Groups[2].Value);
-                    int col1_g = int.Parse(NCol_smoke_m.Groups[3].Value);
-                    int col1_b = int.Parse(NCol_smoke_m.Groups[4].Value);
+                    int neon_r = int.Parse(neonCol_m.Groups[2].Value);
+                    int neon_g = int.Parse(neonCol_m.Groups[3].Value);
+                    int neon_b = int.Parse(neonCol_m.Groups[4].Value);
 
-                    Function.Call(Hash.SET_VEHICLE_NEON_COLOUR, currentVehicle, col1_r, col1_g, col1_b);
+                    Function.Call(Hash.SET_VEHICLE_NEON_COLOUR, currentVehicle, neon_r, neon_g, neon_b);
                 }
 
                 if (SettingsData.GetValue("VEHICLE", "xenon", false))
@@ -836,19 +836,19 @@ public class Main : Script
                 // Splitting "1/3/" gives "1", "3" and a trailing "". The loop below stops at
                 // Length - 1 to skip that trailing empty entry. An empty value splits to a single
                 // "", so no extra is turned on.
-                string[] extrasonCheck = SettingsData.GetValue("vehicle", "extras", "").Split('/');
+                string[] savedExtras = SettingsData.GetValue("vehicle", "extras", "").Split('/');
                 // All existing extras are switched off first, so only the saved ones end up on.
-                for (int extracheck = 0; extracheck < 20; extracheck++)
+                for (int extra = 0; extra < 20; extra++)
                 {
-                    if (currentVehicle.ExtraExists(extracheck))
+                    if (currentVehicle.ExtraExists(extra))
                     {
-                        currentVehicle.ToggleExtra(extracheck, false);
+                        currentVehicle.ToggleExtra(extra, false);
                     }
                 }
 
-                for (int i3 = 0; i3 < extrasonCheck.Length - 1; i3++)
+                for (int extraIndex = 0; extraIndex < savedExtras.Length - 1; extraIndex++)
                 {
-                    currentVehicle.ToggleExtra(int.Parse(extrasonCheck[i3]), true);
+                    currentVehicle.ToggleExtra(int.Parse(savedExtras[extraIndex]), true);
                 }
             }
         }
@@ -881,8 +881,7 @@ public class Main : Script
         {
             SettingsData.SetValue("WEAPON", ownedGun.ToString(), "");
             string weapinfos = "";
-            int has = player.Weapons.HasWeapon(ownedGun) ? 1 : 0;
-            if (has == 1)
+            if (player.Weapons.HasWeapon(ownedGun))
             {
                 weapinfos += "True/";
                 weapinfos += player.Weapons[ownedGun].Ammo.ToString() + "/";
@@ -901,7 +900,7 @@ public class Main : Script
                         int currentTint =
                             Function.Call<int>(Hash.GET_PED_WEAPON_COMPONENT_TINT_INDEX, player, (uint)ownedGun,
                                 (uint)currentComponent);
-                        weapinfos += (currentTint).ToString() + "/";
+                        weapinfos += currentTint.ToString() + "/";
                     }
                 }
             }
@@ -939,10 +938,10 @@ public class Main : Script
                 player.Weapons.Give(w, 0, false, true);
                 Function.Call(Hash.SET_PED_AMMO, player, (uint)w, int.Parse(weaponInfos[1]));
                 player.Weapons[w].Tint = (WeaponTint)int.Parse(weaponInfos[2]);
-                int lenght = weaponInfos.Length;
-                for (int i = 0; i < lenght; i++)
+                int length = weaponInfos.Length;
+                for (int i = 0; i < length; i++)
                 {
-                    if (i >= 3 && i < lenght - 2 && i % 2 == 1)
+                    if (i >= 3 && i < length - 2 && i % 2 == 1)
                     {
                         player.Weapons[w].SetComponent((WeaponComponent)Enum.Parse(typeof(WeaponComponent), weaponInfos[i]),
                             true);
@@ -1169,19 +1168,19 @@ public class Main : Script
             Game.Player.Character.Model.IsValid && Game.Player.Character.Model.IsLoaded)
         {
             
-            dynamic savedModel = SettingsData.GetValue("PEDMODEL", "MODEL", "0x9B22DBAF");
+            string savedModel = SettingsData.GetValue("PEDMODEL", "MODEL", "0x9B22DBAF");
 
             
-            if (savedModel.ToString() != Game.Player.Character.Model.ToString())
+            if (savedModel != Game.Player.Character.Model.ToString())
             {
                 
                 // Same hex-to-int conversion as the vehicle model; a value with no valid hex text
                 // throws here.
-                moddel = new Model((int)Convert.ToUInt32(savedModel, 16));
-                moddel.Request(1500);
-                if (moddel.IsLoaded && moddel.IsInCdImage && moddel.IsValid)
+                pedModel = new Model((int)Convert.ToUInt32(savedModel, 16));
+                pedModel.Request(1500);
+                if (pedModel.IsLoaded && pedModel.IsInCdImage && pedModel.IsValid)
                 {
-                    Game.Player.ChangeModel(moddel);
+                    Game.Player.ChangeModel(pedModel);
                 }
             }
         }
@@ -1231,53 +1230,53 @@ public class Main : Script
                 SettingsData.GetValue("PedFaceBlend", "Override", 0f),
                 SettingsData.GetValue("PedFaceBlend", "IsP", false)
             );
-            for (int their = 0; their < 20; their++)
+            for (int featureId = 0; featureId < FeaturesNames.Length; featureId++)
             {
-                Function.Call(Hash.SET_PED_FACE_FEATURE, Game.Player.Character, their,
-                    SettingsData.GetValue("PedFace", FeaturesNames[their], 0f));
+                Function.Call(Hash.SET_PED_FACE_FEATURE, Game.Player.Character, featureId,
+                    SettingsData.GetValue("PedFace", FeaturesNames[featureId], 0f));
             }
 
             Function.Call(Hash.SET_PED_HAIR_TINT, Player, SettingsData.GetValue("PEDHAIRCOLOR", "COLOR1", 0),
                 SettingsData.GetValue("PEDHAIRCOLOR", "COLOR2", 0));
             Function.Call(Hash.SET_PED_EYE_COLOR, Player, SettingsData.GetValue("PEDEYECOLOR", "EYECOLOR", 0));
-            for (int their = 0; their < PedHeadOverlaysParts.Length; their++)
+            for (int overlayId = 0; overlayId < PedHeadOverlaysParts.Length; overlayId++)
             {
-                Function.Call(Hash.SET_PED_HEAD_OVERLAY, Player, their,
-                    SettingsData.GetValue("PEDHEADOVERLAYPARTS", PedHeadOverlaysParts[their], 0),
-                    SettingsData.GetValue("OVERLAYSOPACITY", PedHeadOverlaysParts[their], 0f));
+                Function.Call(Hash.SET_PED_HEAD_OVERLAY, Player, overlayId,
+                    SettingsData.GetValue("PEDHEADOVERLAYPARTS", PedHeadOverlaysParts[overlayId], 0),
+                    SettingsData.GetValue("OVERLAYSOPACITY", PedHeadOverlaysParts[overlayId], 0f));
                 // Overlays set only their first colour with colour type 1, except Makeup, Blush
                 // and Lipstick, which use colour type 2 and both colours. Other overlays get no
                 // tint call.
-                if (PedHeadOverlaysParts[their] == "Eyebrows")
+                if (PedHeadOverlaysParts[overlayId] == "Eyebrows")
                 {
-                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, their, 1,
+                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, overlayId, 1,
                         SettingsData.GetValue("OVERLAYSCOL1", "EYEBROWS", 0), 0);
                 }
-                else if (PedHeadOverlaysParts[their] == "ChestHair")
+                else if (PedHeadOverlaysParts[overlayId] == "ChestHair")
                 {
-                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, their, 1,
+                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, overlayId, 1,
                         SettingsData.GetValue("OVERLAYSCOL1", "CHESTHAIR", 0), 0);
                 }
-                else if (PedHeadOverlaysParts[their] == "FacialHair")
+                else if (PedHeadOverlaysParts[overlayId] == "FacialHair")
                 {
-                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, their, 1,
+                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, overlayId, 1,
                         SettingsData.GetValue("OVERLAYSCOL1", "FacialHair", 0), 0);
                 }
-                else if (PedHeadOverlaysParts[their] == "Makeup")
+                else if (PedHeadOverlaysParts[overlayId] == "Makeup")
                 {
-                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, their, 2,
+                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, overlayId, 2,
                         SettingsData.GetValue("OVERLAYSCOL1", "MAKEUP", 0),
                         SettingsData.GetValue("OVERLAYSCOL2", "MAKEUP", 0));
                 }
-                else if (PedHeadOverlaysParts[their] == "Blush")
+                else if (PedHeadOverlaysParts[overlayId] == "Blush")
                 {
-                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, their, 2,
+                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, overlayId, 2,
                         SettingsData.GetValue("OVERLAYSCOL1", "Blush", 0),
                         SettingsData.GetValue("OVERLAYSCOL2", "Blush", 0));
                 }
-                else if (PedHeadOverlaysParts[their] == "Lipstick")
+                else if (PedHeadOverlaysParts[overlayId] == "Lipstick")
                 {
-                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, their, 2,
+                    Function.Call(Hash.SET_PED_HEAD_OVERLAY_TINT, Player, overlayId, 2,
                         SettingsData.GetValue("OVERLAYSCOL1", "LIPSTICK", 0),
                         SettingsData.GetValue("OVERLAYSCOL2", "LIPSTICK", 0));
                 }
@@ -1290,10 +1289,10 @@ public class Main : Script
     /// <summary>
     /// The saved state is restored once, on the first tick after loading where the player exists,
     /// is alive and has a loaded model. Saves then repeat every IN_SECONDS, and only after the
-    /// restore. Because lastFunctionCallTime starts at its default value, the first save happens on
+    /// restore. Because lastSaveTime starts at its default value, the first save happens on
     /// the tick after the restore.
     /// </summary>
-    private void onTick(object sender, EventArgs e)
+    private void OnTick(object sender, EventArgs e)
     {
         if (Game.IsLoading) return;
         if (!Initialised && Game.Player.Character.Exists() && Game.Player.Character.IsAlive &&
@@ -1306,10 +1305,10 @@ public class Main : Script
         // If IN_SECONDS is missing, 10 seconds is used, while the written default is 300. The
         // check runs only as often as Interval allows, so the real spacing is rounded up to the
         // next 200 ms tick.
-        if (Initialised && (DateTime.Now - lastFunctionCallTime).TotalSeconds >=
+        if (Initialised && (DateTime.Now - lastSaveTime).TotalSeconds >=
             SettingsData.GetValue("SAVING_INTERVAL", "IN_SECONDS", 10))
         {
-            lastFunctionCallTime = DateTime.Now;
+            lastSaveTime = DateTime.Now;
             SaveGameSettings();
         }
     }
@@ -1325,6 +1324,6 @@ public class Main : Script
         Function.Call(Hash.END_TEXT_COMMAND_DISPLAY_HELP, 0, 0, 1, -1);
     }
 
-    private DateTime lastFunctionCallTime;
+    private DateTime lastSaveTime;
     private bool Initialised;
 }
