@@ -66,10 +66,10 @@ public class SaveGameMenu : Script
     private UIMenuListItem _shakecam;
 
     /// <summary>
-    /// InputWidowOpen and IsWaitingForInput are set together when a keyboard opens and cleared
+    /// InputWindowOpen and IsWaitingForInput are set together when a keyboard opens and cleared
     /// together in OnTick.
     /// </summary>
-    internal static bool InputWidowOpen = false;
+    internal static bool InputWindowOpen = false;
     internal static UIMenu currentTextMenu = null;
     /// <summary>
     /// FileToRename is a name without ".ini". FileToRenamePath is its folder, including the
@@ -107,7 +107,7 @@ public class SaveGameMenu : Script
         UpdatePedFaceBlendDatas();
         _ps_FaceOverlays = _menuPool.AddSubMenu(_ps, "Face Overlays", "");
         UpdatePedFaceOverlayParts();
-        Additionnal();
+        DoEyeAndHairColors();
         #endregion
         _bs = _menuPool.AddSubMenu(_mainMenu, "Blips Settings", "");
         _ms = _menuPool.AddSubMenu(_mainMenu, "Marker Settings", "");
@@ -122,7 +122,7 @@ public class SaveGameMenu : Script
         _ps_TattoosAndDecals = _menuPool.AddSubMenu(_ps, "Tattoos and Decals");
 
         DoOutfitComps();
-        doOutfitProps();
+        DoOutfitProps();
         _ps_TAD_Tattoos = _menuPool.AddSubMenu(_ps_TattoosAndDecals, "Tattoos");
         _ps_TAD_Torso = _menuPool.AddSubMenu(_ps_TAD_Tattoos, "Torso Zone");
         _ps_TAD_Head = _menuPool.AddSubMenu(_ps_TAD_Tattoos, "Head Zone");
@@ -176,29 +176,29 @@ public class SaveGameMenu : Script
         _comp = _menuPool.AddSubMenu(_ps, "Components");
         for (int i = 0; i < compName.Length; i++)
         {
-            int num = Function.Call<int>(Hash.GET_NUMBER_OF_PED_DRAWABLE_VARIATIONS, Game.Player.Character, i);
-            List<dynamic> comptabl = new List<dynamic>();
-            foreach (int num2 in Enumerable.Range(0, num))
+            int drawableCount = Function.Call<int>(Hash.GET_NUMBER_OF_PED_DRAWABLE_VARIATIONS, Game.Player.Character, i);
+            List<dynamic> drawables = new List<dynamic>();
+            foreach (int drawable in Enumerable.Range(0, drawableCount))
             {
-                comptabl.Add(num2);
+                drawables.Add(drawable);
             }
             // A trailing -1 is added after 0 to count-1 as an extra choice.
-            comptabl.Add(-1);
+            drawables.Add(-1);
 
-            List<dynamic> num2s = new List<dynamic>();
+            List<dynamic> textures = new List<dynamic>();
             // 27 placeholder texture entries stand in until the first variation change rebuilds
             // the list from the real count.
-            foreach (int num4 in Enumerable.Range(0, 27))
+            foreach (int texture in Enumerable.Range(0, 27))
             {
-                num2s.Add(num4);
+                textures.Add(texture);
             }
 
-            UIMenuListItem MenuVarItem = new UIMenuListItem("Variation : ", comptabl, 0);
-            UIMenuListItem MenuTexItem = new UIMenuListItem("Texture : ", num2s, 0);
+            UIMenuListItem MenuVarItem = new UIMenuListItem("Variation : ", drawables, 0);
+            UIMenuListItem MenuTexItem = new UIMenuListItem("Texture : ", textures, 0);
 
-            UIMenu comps = _menuPool.AddSubMenu(_comp, compName[i]);
+            UIMenu compMenu = _menuPool.AddSubMenu(_comp, compName[i]);
             {
-                _compMenus.Add(comps);
+                _compMenus.Add(compMenu);
                 _compMenuVariationItems.Add(MenuVarItem);
                 _compMenuTextureItems.Add(MenuTexItem);
                 // Indexing by i relies on these lists being empty when this method starts, so it
@@ -212,19 +212,19 @@ public class SaveGameMenu : Script
             MenuVarItem.OnListChanged += (sender, index) =>
             {
                 // The item's position in this list is its component id.
-                int num = _compMenuVariationItems.IndexOf(MenuVarItem);
-                dynamic i2 = _compMenuTextureItems[num].Items[_compMenuTextureItems[num].Index];
-                Function.Call(Hash.SET_PED_COMPONENT_VARIATION, Game.Player.Character, num, index, (int)i2, 0);
-                int num2 = Function.Call<int>(Hash.GET_NUMBER_OF_PED_TEXTURE_VARIATIONS, Game.Player.Character, num, index);
+                int componentId = _compMenuVariationItems.IndexOf(MenuVarItem);
+                dynamic texture = _compMenuTextureItems[componentId].Items[_compMenuTextureItems[componentId].Index];
+                Function.Call(Hash.SET_PED_COMPONENT_VARIATION, Game.Player.Character, componentId, index, (int)texture, 0);
+                int textureCount = Function.Call<int>(Hash.GET_NUMBER_OF_PED_TEXTURE_VARIATIONS, Game.Player.Character, componentId, index);
                 List<dynamic> compTextures = new List<dynamic>();
-                foreach (int num3 in Enumerable.Range(0, num2))
+                foreach (int textureId in Enumerable.Range(0, textureCount))
                 {
-                    compTextures.Add(num3);
+                    compTextures.Add(textureId);
                 }
                 compTextures.Add(-1);
                 // The texture list is rebuilt for the new drawable and reset to its first entry.
-                _compMenuTextureItems[num].Items = compTextures;
-                _compMenuTextureItems[num].Index = 0;
+                _compMenuTextureItems[componentId].Items = compTextures;
+                _compMenuTextureItems[componentId].Index = 0;
             };
         }
 
@@ -232,9 +232,9 @@ public class SaveGameMenu : Script
         {
             MenuTexItem.OnListChanged += (sender, index) =>
             {
-                int num = _compMenuTextureItems.IndexOf(MenuTexItem);
-                dynamic i2 = _compMenuVariationItems[num].Items[_compMenuVariationItems[num].Index];
-                Function.Call(Hash.SET_PED_COMPONENT_VARIATION, Game.Player.Character, num, (int)i2, index, 0);
+                int componentId = _compMenuTextureItems.IndexOf(MenuTexItem);
+                dynamic drawable = _compMenuVariationItems[componentId].Items[_compMenuVariationItems[componentId].Index];
+                Function.Call(Hash.SET_PED_COMPONENT_VARIATION, Game.Player.Character, componentId, (int)drawable, index, 0);
             };
         }
     }
@@ -246,51 +246,50 @@ public class SaveGameMenu : Script
         {
             // The list position equals the drawable id for every entry except the trailing -1, so
             // the current drawable id can be used as Index directly.
-            List<dynamic> list1 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, Function.Call<int>(Hash.GET_NUMBER_OF_PED_DRAWABLE_VARIATIONS, (Game.Player.Character), i))));
-            list1.Add(-1);
-            _compMenuVariationItems[i].Items = list1;
+            List<dynamic> drawables = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, Function.Call<int>(Hash.GET_NUMBER_OF_PED_DRAWABLE_VARIATIONS, Game.Player.Character, i))));
+            drawables.Add(-1);
+            _compMenuVariationItems[i].Items = drawables;
             _compMenuVariationItems[i].Index = Function.Call<int>(Hash.GET_PED_DRAWABLE_VARIATION, Game.Player.Character, i);
             // The texture count is read for the drawable that is now selected.
-            List<dynamic> list2 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, Function.Call<int>(Hash.GET_NUMBER_OF_PED_TEXTURE_VARIATIONS, Game.Player.Character, i, (int)_compMenuVariationItems[i].Items[_compMenuVariationItems[i].Index]))));
-            list2.Add(-1);
+            List<dynamic> textures = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, Function.Call<int>(Hash.GET_NUMBER_OF_PED_TEXTURE_VARIATIONS, Game.Player.Character, i, (int)_compMenuVariationItems[i].Items[_compMenuVariationItems[i].Index]))));
+            textures.Add(-1);
 
-            _compMenuTextureItems[i].Items = list2;
+            _compMenuTextureItems[i].Items = textures;
             _compMenuTextureItems[i].Index = Function.Call<int>(Hash.GET_PED_TEXTURE_VARIATION, Game.Player.Character, i);
         }
     }
-    internal static void doOutfitProps()
+    internal static void DoOutfitProps()
     {
         _prop = _menuPool.AddSubMenu(_ps, "Props");
         for (int i = 0; i < propName.Length; i++)
         {
-            int num = 0;
-            num = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, Game.Player.Character, i);
+            int drawableCount = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, Game.Player.Character, i);
             // Menu entries 0 to 2 use prop slots 0 to 2, but entries 3 and 4 use slots 6 and 7, so
             // Watches reads slot 6 and Bangles reads slot 7. Both handlers and UpdateOutfitProps
             // apply the same shift, and all of them must stay in step with propName.
             if (i > 2)
             {
-                num = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, Game.Player.Character, i + 3);
+                drawableCount = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, Game.Player.Character, i + 3);
             }
-            List<dynamic> num2s2 = new List<dynamic>();
-            foreach (int num2 in Enumerable.Range(0, num))
+            List<dynamic> drawables = new List<dynamic>();
+            foreach (int drawable in Enumerable.Range(0, drawableCount))
             {
-                num2s2.Add(num2);
+                drawables.Add(drawable);
             }
-            num2s2.Add(-1);
+            drawables.Add(-1);
 
-            List<dynamic> num2s = new List<dynamic>();
-            foreach (int num3 in Enumerable.Range(0, 27))
+            List<dynamic> textures = new List<dynamic>();
+            foreach (int texture in Enumerable.Range(0, 27))
             {
-                num2s.Add(num3);
+                textures.Add(texture);
             }
 
-            UIMenuListItem MenuVarItem = new UIMenuListItem("Variation : ", num2s2, 0);
-            UIMenuListItem MenuTexItem = new UIMenuListItem("Texture : ", num2s, 0);
+            UIMenuListItem MenuVarItem = new UIMenuListItem("Variation : ", drawables, 0);
+            UIMenuListItem MenuTexItem = new UIMenuListItem("Texture : ", textures, 0);
 
-            UIMenu comps = _menuPool.AddSubMenu(_prop, propName[i]);
+            UIMenu propMenu = _menuPool.AddSubMenu(_prop, propName[i]);
             {
-                _propMenus.Add(comps);
+                _propMenus.Add(propMenu);
                 _propMenuVariationItems.Add(MenuVarItem);
                 _propMenuTextureItems.Add(MenuTexItem);
                 _propMenus[i].AddItem(_propMenuVariationItems[i]);
@@ -301,31 +300,31 @@ public class SaveGameMenu : Script
         {
             item.OnListChanged += (sender, index) =>
             {
-                int num = _propMenuVariationItems.IndexOf(item);
-                int num2 = num;
-                dynamic i2 = _propMenuTextureItems[num].Items[_propMenuTextureItems[num].Index];
+                int propIndex = _propMenuVariationItems.IndexOf(item);
+                int propSlot = propIndex;
+                dynamic texture = _propMenuTextureItems[propIndex].Items[_propMenuTextureItems[propIndex].Index];
 
                 if (_propMenuVariationItems.IndexOf(item) > 2)
                 {
-                    num2 = num + 3; // glasses pos in props
+                    propSlot = propIndex + 3; // watches and bangles sit in prop slots 6 and 7
                 }
 
-                Function.Call(Hash.SET_PED_PROP_INDEX, Game.Player.Character, num2, (int)item.Items[item.Index], (int)i2, 0);
+                Function.Call(Hash.SET_PED_PROP_INDEX, Game.Player.Character, propSlot, (int)item.Items[item.Index], (int)texture, 0);
 
                 // Choosing the trailing -1 clears the prop slot after the set call.
                 if (item.Items[item.Index].ToString() == "-1")
                 {
-                    Function.Call(Hash.CLEAR_PED_PROP, Game.Player.Character, num2);
+                    Function.Call(Hash.CLEAR_PED_PROP, Game.Player.Character, propSlot);
                 }
-                int num3 = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_TEXTURE_VARIATIONS, Game.Player.Character, num2, index);
+                int textureCount = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_TEXTURE_VARIATIONS, Game.Player.Character, propSlot, index);
                 List<dynamic> compTextures = new List<dynamic>();
-                foreach (int num4 in Enumerable.Range(0, num3))
+                foreach (int textureId in Enumerable.Range(0, textureCount))
                 {
-                    compTextures.Add(num4);
+                    compTextures.Add(textureId);
                 }
                 compTextures.Add(-1);
-                _propMenuTextureItems[num].Items = compTextures;
-                _propMenuTextureItems[num].Index = 0;
+                _propMenuTextureItems[propIndex].Items = compTextures;
+                _propMenuTextureItems[propIndex].Index = 0;
             };
         }
 
@@ -333,16 +332,16 @@ public class SaveGameMenu : Script
         {
             item.OnListChanged += (sender, index) =>
             {
-                int num = _propMenuTextureItems.IndexOf(item);
-                int num2 = num;
-                dynamic i2 = _propMenuVariationItems[num].Items[_propMenuVariationItems[num].Index];
+                int propIndex = _propMenuTextureItems.IndexOf(item);
+                int propSlot = propIndex;
+                dynamic drawable = _propMenuVariationItems[propIndex].Items[_propMenuVariationItems[propIndex].Index];
 
                 if (_propMenuTextureItems.IndexOf(item) > 2)
                 {
-                    num2 = num + 3;
+                    propSlot = propIndex + 3;
                 }
 
-                Function.Call(Hash.SET_PED_PROP_INDEX, Game.Player.Character, num2, (int)i2, index, 0);
+                Function.Call(Hash.SET_PED_PROP_INDEX, Game.Player.Character, propSlot, (int)drawable, index, 0);
             };
         }
     }
@@ -350,26 +349,26 @@ public class SaveGameMenu : Script
     // update props infos
     internal static void UpdateOutfitProps()
     {
-        // Reads the live ped's props into the menus, using the same slot shift as doOutfitProps.
+        // Reads the live ped's props into the menus, using the same slot shift as DoOutfitProps.
         for (int i = 0; i < propName.Length; i++)
         {
-            int num4 = i;
+            int propSlot = i;
 
             if (i > 2)
             {
-                num4 = i + 3; // glasses pos in props
+                propSlot = i + 3; // watches and bangles sit in prop slots 6 and 7
             }
 
 
-            List<dynamic> list1 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, Game.Player.Character, num4))));
-            list1.Add(-1);
-            _propMenuVariationItems[i].Items = list1;
-            _propMenuVariationItems[i].Index = Function.Call<int>(Hash.GET_PED_PROP_INDEX, Game.Player.Character, num4);
-            int num = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_TEXTURE_VARIATIONS, Game.Player.Character, num4, (int)_propMenuVariationItems[i].Items[_propMenuVariationItems[i].Index]);
-            List<dynamic> list2 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, num)));
-            list2.Add(-1);
-            _propMenuTextureItems[i].Items = list2;
-            _propMenuTextureItems[i].Index = Function.Call<int>(Hash.GET_PED_PROP_TEXTURE_INDEX, Game.Player.Character, num4);
+            List<dynamic> drawables = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_DRAWABLE_VARIATIONS, Game.Player.Character, propSlot))));
+            drawables.Add(-1);
+            _propMenuVariationItems[i].Items = drawables;
+            _propMenuVariationItems[i].Index = Function.Call<int>(Hash.GET_PED_PROP_INDEX, Game.Player.Character, propSlot);
+            int textureCount = Function.Call<int>(Hash.GET_NUMBER_OF_PED_PROP_TEXTURE_VARIATIONS, Game.Player.Character, propSlot, (int)_propMenuVariationItems[i].Items[_propMenuVariationItems[i].Index]);
+            List<dynamic> textures = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, textureCount)));
+            textures.Add(-1);
+            _propMenuTextureItems[i].Items = textures;
+            _propMenuTextureItems[i].Index = Function.Call<int>(Hash.GET_PED_PROP_TEXTURE_INDEX, Game.Player.Character, propSlot);
         }
     }
 
@@ -420,13 +419,13 @@ public class SaveGameMenu : Script
             CustomBlipList = new UIMenuListItem("Set Blip", BlipList, 0);
             UpdateBlips();
 
-            foreach ((Blip, string) i in blips)
+            foreach ((Blip, string) blip in blips)
             {
                 // The last matching name wins. With no match, currentBlip keeps its previous
                 // value.
-                if ((string)i.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
+                if (blip.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
                 {
-                    currentBlip = i;
+                    currentBlip = blip;
                 }
             }
 
@@ -437,7 +436,7 @@ public class SaveGameMenu : Script
         UIMenuItem SetBlipPos = new UIMenuItem("Set Blip Position", "update current blip position to character position");
         UIMenuItem RemoveBlip = new UIMenuItem("Remove current Blip");
 
-        List<dynamic> list1 = new List<dynamic>();
+        List<dynamic> sprites = new List<dynamic>();
         List<dynamic> listColors = new List<dynamic>();
 
         // Sprites run 0 to 920 (921 entries) and colours 0 to 85 (86 entries). The position equals
@@ -448,10 +447,10 @@ public class SaveGameMenu : Script
             {
                 listColors.Add(i);
             }
-            list1.Add(i);
+            sprites.Add(i);
         }
         // get sprite ans colour list
-        UIMenuListItem BlipSpriteList = new UIMenuListItem("Blip Sprite", list1, CustomBlipData.GetValue<int>("INFOS", "Sprite", 0));
+        UIMenuListItem BlipSpriteList = new UIMenuListItem("Blip Sprite", sprites, CustomBlipData.GetValue<int>("INFOS", "Sprite", 0));
         UIMenuListItem BlipColorList = new UIMenuListItem("Blip Color", listColors, CustomBlipData.GetValue<int>("INFOS", "Color", 0));
 
         // get if is short blip (appear on map when is near)
@@ -474,11 +473,11 @@ public class SaveGameMenu : Script
         CustomBlipList.OnListChanged += (sender, index) =>
         {
             UpdateBlips();
-            foreach ((Blip, string) i in blips)
+            foreach ((Blip, string) blip in blips)
             {
-                if ((string)i.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
+                if (blip.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
                 {
-                    currentBlip = i;
+                    currentBlip = blip;
                     CustomBlipData = ScriptSettings.Load(CustomBlipsPath + currentBlip.Item2 + ".ini");
                     BlipSpriteList.Index = CustomBlipData.GetValue<int>("INFOS", "SPRITE", 0);
                     BlipColorList.Index = CustomBlipData.GetValue<int>("INFOS", "COLOR", 0);
@@ -512,11 +511,11 @@ public class SaveGameMenu : Script
                 Main.EnsureIniFileExists(CustomBlipsPath + text + ".ini", false);
                 UpdateBlips();
 
-                foreach ((Blip, string) i in blips)
+                foreach ((Blip, string) blip in blips)
                 {
-                    if ((string)i.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
+                    if (blip.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
                     {
-                        currentBlip = i;
+                        currentBlip = blip;
                         CustomBlipData = ScriptSettings.Load(CustomBlipsPath + currentBlip.Item2 + ".ini");
                         BlipSpriteList.Index = CustomBlipData.GetValue<int>("INFOS", "SPRITE", 0);
                         BlipColorList.Index = CustomBlipData.GetValue<int>("INFOS", "COLOR", 0);
@@ -541,22 +540,22 @@ public class SaveGameMenu : Script
 
                 UpdateBlips();
 
-                foreach ((Blip, string) i in blips)
+                foreach ((Blip, string) blip in blips)
                 {
-                    if ((string)i.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
+                    if (blip.Item2 == (string)CustomBlipList.Items[CustomBlipList.Index])
                     {
-                        currentBlip = i;
+                        currentBlip = blip;
                     }
                 }
             }
             else if (item == SetBlipName)
             {
-                // InputWidowOpen stops a second keyboard from opening while one is shown. OnTick
+                // InputWindowOpen stops a second keyboard from opening while one is shown. OnTick
                 // polls the keyboard and clears the flag. Names are limited to 30 characters.
-                if (!InputWidowOpen)
+                if (!InputWindowOpen)
                 {
                     Function.Call(Hash.DISPLAY_ONSCREEN_KEYBOARD, false, "FMMC_KEY_TIP8", "", CustomBlipList.Items[CustomBlipList.Index].ToString(), "", "", "", 30);
-                    InputWidowOpen = true;
+                    InputWindowOpen = true;
                     IsWaitingForInput = true;
                     currentTextMenu = _bs;
                     FileToRename = (string)CustomBlipList.Items[CustomBlipList.Index];
@@ -664,10 +663,10 @@ public class SaveGameMenu : Script
                 }
                 else if (item == ChangeOutfitName)
                 {
-                    if (!InputWidowOpen)
+                    if (!InputWindowOpen)
                     {
                         Function.Call(Hash.DISPLAY_ONSCREEN_KEYBOARD, false, "FMMC_KEY_TIP8", "", CustomPedList.Items[CustomPedList.Index].ToString(), "", "", "", 30);
-                        InputWidowOpen = true;
+                        InputWindowOpen = true;
                         IsWaitingForInput = true;
                         currentTextMenu = _ps;
                         FileToRename = (string)CustomPedList.Items[CustomPedList.Index];
@@ -884,10 +883,10 @@ public class SaveGameMenu : Script
             }
             else if (selectedItem == SetMarkerName)
             {
-                if (!InputWidowOpen)
+                if (!InputWindowOpen)
                 {
                     Function.Call(Hash.DISPLAY_ONSCREEN_KEYBOARD, false, "FMMC_KEY_TIP8", "", CustomMarkerList.Items[CustomMarkerList.Index].ToString(), "", "", "", 30);
-                    InputWidowOpen = true;
+                    InputWindowOpen = true;
                     IsWaitingForInput = true;
                     currentTextMenu = _ms;
                     FileToRename = (string)CustomMarkerList.Items[CustomMarkerList.Index];
@@ -901,7 +900,7 @@ public class SaveGameMenu : Script
                 // TP text allows up to 60 characters and is prefilled with the current text or the
                 // default prompt.
                 Function.Call(Hash.DISPLAY_ONSCREEN_KEYBOARD, false, "FMMC_KEY_TIP8", "", CustomMarkerData.GetValue("INFOS", "TEXT", "Press ~INPUT_CONTEXT~ to TP"), "", "", "", 60);
-                InputWidowOpen = true;
+                InputWindowOpen = true;
                 IsWaitingForInput = true;
                 currentTextMenu = _ms;
                 FileToRename = (string)CustomMarkerList.Items[CustomMarkerList.Index];
@@ -912,7 +911,7 @@ public class SaveGameMenu : Script
             {
                 CustomMarkerData = ScriptSettings.Load(CustomMarkersPath + CustomMarkerList.Items[CustomMarkerList.Index].ToString() + ".ini");
                 Function.Call(Hash.DISPLAY_ONSCREEN_KEYBOARD, false, "FMMC_KEY_TIP8", "", CustomMarkerData.GetValue("INFOS", "IPL", "0"), "", "", "", 30);
-                InputWidowOpen = true;
+                InputWindowOpen = true;
                 IsWaitingForInput = true;
                 currentTextMenu = _ms;
                 FileToRename = (string)CustomMarkerList.Items[CustomMarkerList.Index];
@@ -1327,13 +1326,13 @@ public class SaveGameMenu : Script
                 // so all four must be set before the flags below are cleared.
                 RenameFile(FileToRenamePath);
                 IsWaitingForInput = false;
-                InputWidowOpen = false;
+                InputWindowOpen = false;
                 currentTextMenu.Visible = true;
             }
             else if (keyboardState == 2) // cancelled
             {
                 IsWaitingForInput = false;
-                InputWidowOpen = false;
+                InputWindowOpen = false;
                 currentTextMenu.Visible = true;
             }
         }
@@ -1518,8 +1517,7 @@ public class SaveGameMenu : Script
             }
             else
             {
-                int min = 0;
-                Indexes = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(min, (int)blendData.Value.Item4 + 1)));
+                Indexes = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, (int)blendData.Value.Item4 + 1)));
                 actualValue = blendData.Value.Item2;
             }
 
@@ -1553,46 +1551,46 @@ public class SaveGameMenu : Script
         {
             FaceOverlayInfosDict = new Dictionary<UIMenu, (UIMenuListItem VariationListItem, UIMenuListItem OpacityListItem, UIMenuListItem Color1ListItem, UIMenuListItem Color2ListItem)>();
             {
-                foreach (KeyValuePair<string, (string, int, float, bool, int, int, int)> blendMenu in pedFaceOverlayParts)
+                foreach (KeyValuePair<string, (string, int, float, bool, int, int, int)> overlayPart in pedFaceOverlayParts)
                 {
-                    UIMenu blendMenuMenu = _menuPool.AddSubMenu(_ps_FaceOverlays, blendMenu.Key);
+                    UIMenu overlayMenu = _menuPool.AddSubMenu(_ps_FaceOverlays, overlayPart.Key);
                     {
                         UIMenuListItem VariationItem, OpacityItem, color1, color2;
                         // Init variables
                         #region Variables
-                        List<dynamic> VariationItems = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, blendMenu.Value.Item7)));
+                        List<dynamic> VariationItems = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, overlayPart.Value.Item7)));
                         // 255 is added after 0 to count-1. For Blemishes (count 24) the list is 0
                         // to 23 and then 255, so for that last entry the list position no longer
                         // equals the value.
                         VariationItems.Add(255);
-                        int actualVariationValue = VariationItems.IndexOf(blendMenu.Value.Item2);
+                        int actualVariationValue = VariationItems.IndexOf(overlayPart.Value.Item2);
 
                         VariationItem = new UIMenuListItem("Variation", VariationItems, actualVariationValue);
-                        blendMenuMenu.AddItem(VariationItem);
+                        overlayMenu.AddItem(VariationItem);
 
                         List<dynamic> OpacityItems = Enumerable.ToList<dynamic>(Enumerable.Select<int, string>(Enumerable.Range(0, 101), new System.Func<int, string>(i => (i * 0.01f).ToString("0.00"))));
-                        int actualOpacityValue = OpacityItems.IndexOf(blendMenu.Value.Item3.ToString("0.00"));
+                        int actualOpacityValue = OpacityItems.IndexOf(overlayPart.Value.Item3.ToString("0.00"));
                         OpacityItem = new UIMenuListItem("Opacity", OpacityItems, actualOpacityValue);
-                        blendMenuMenu.AddItem(OpacityItem);
+                        overlayMenu.AddItem(OpacityItem);
 
                         List<dynamic> paletteCol1 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, 64)));
                         List<dynamic> paletteCol2 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, 64)));
-                        int actualCol1Value = paletteCol1.IndexOf(blendMenu.Value.Item5);
-                        int actualCol2Value = paletteCol2.IndexOf(blendMenu.Value.Item6);
+                        int actualCol1Value = paletteCol1.IndexOf(overlayPart.Value.Item5);
+                        int actualCol2Value = paletteCol2.IndexOf(overlayPart.Value.Item6);
 
                         color1 = new UIMenuListItem("Color 1", paletteCol1, actualCol1Value);
                         color2 = new UIMenuListItem("Color 2", paletteCol2, actualCol2Value);
                         // Both colour items exist for every overlay and are kept in
                         // FaceOverlayInfosDict, but they are added to the menu only when the
                         // overlay takes colours.
-                        if (blendMenu.Value.Item4)
+                        if (overlayPart.Value.Item4)
                         {
-                            blendMenuMenu.AddItem(color1);
-                            blendMenuMenu.AddItem(color2);
+                            overlayMenu.AddItem(color1);
+                            overlayMenu.AddItem(color2);
                         }
                         #endregion
 
-                        FaceOverlayInfosDict.Add(blendMenuMenu, (VariationItem, OpacityItem, color1, color2));
+                        FaceOverlayInfosDict.Add(overlayMenu, (VariationItem, OpacityItem, color1, color2));
                     }
                 }
             }
@@ -1675,7 +1673,7 @@ public class SaveGameMenu : Script
         #endregion
     }
 
-    internal static void Additionnal()
+    internal static void DoEyeAndHairColors()
     {
         List<dynamic> Eye;
         List<dynamic> Hair1;
@@ -1684,11 +1682,11 @@ public class SaveGameMenu : Script
         Hair1 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, 63)));
         Hair2 = Enumerable.ToList<dynamic>(Enumerable.Cast<dynamic>(Enumerable.Range(0, 63)));
         Eyecolor = new UIMenuListItem("Eye color", Eye, SettingsData.GetValue<int>("PEDEYECOLOR", "EYECOLOR", 0));
-        HairDecal1 = new UIMenuListItem("Hair Color 1", Hair1, SettingsData.GetValue<int>("PEDHAIRCOLOR", "COLOR1", 0));
-        HairDecal2 = new UIMenuListItem("Hair Color 2", Hair2, SettingsData.GetValue<int>("PEDHAIRCOLOR", "COLOR2", 0));
+        HairColor1 = new UIMenuListItem("Hair Color 1", Hair1, SettingsData.GetValue<int>("PEDHAIRCOLOR", "COLOR1", 0));
+        HairColor2 = new UIMenuListItem("Hair Color 2", Hair2, SettingsData.GetValue<int>("PEDHAIRCOLOR", "COLOR2", 0));
         _ps.AddItem(Eyecolor);
-        _ps.AddItem(HairDecal1);
-        _ps.AddItem(HairDecal2);
+        _ps.AddItem(HairColor1);
+        _ps.AddItem(HairColor2);
 
         Eyecolor.OnListChanged += (sender, nextIndex) =>
         {
@@ -1696,13 +1694,13 @@ public class SaveGameMenu : Script
             SettingsData.SetValue<int>("PEDEYECOLOR", "EYECOLOR", nextIndex);
             SettingsData.Save();
         };
-        HairDecal1.OnListChanged += (sender, nextIndex) =>
+        HairColor1.OnListChanged += (sender, nextIndex) =>
         {
             Function.Call(Hash.SET_PED_HAIR_TINT, Game.Player.Character, nextIndex, SettingsData.GetValue<int>("PEDHAIRCOLOR", "COLOR2", 0));
             SettingsData.SetValue<int>("PEDHAIRCOLOR", "COLOR1", nextIndex);
             SettingsData.Save();
         };
-        HairDecal2.OnListChanged += (sender, nextIndex) =>
+        HairColor2.OnListChanged += (sender, nextIndex) =>
         {
             Function.Call(Hash.SET_PED_HAIR_TINT, Game.Player.Character, SettingsData.GetValue<int>("PEDHAIRCOLOR", "COLOR1", 0), nextIndex);
             SettingsData.SetValue<int>("PEDHAIRCOLOR", "COLOR2", nextIndex);
@@ -1841,8 +1839,8 @@ public class SaveGameMenu : Script
         }
 
         Eyecolor.Index = CustomPedData.GetValue<int>("PEDEYECOLOR", "EYECOLOR", 0);
-        HairDecal1.Index = CustomPedData.GetValue<int>("PEDHAIRCOLOR", "COLOR1", 0);
-        HairDecal2.Index = CustomPedData.GetValue<int>("PEDHAIRCOLOR", "COLOR2", 0);
+        HairColor1.Index = CustomPedData.GetValue<int>("PEDHAIRCOLOR", "COLOR1", 0);
+        HairColor2.Index = CustomPedData.GetValue<int>("PEDHAIRCOLOR", "COLOR2", 0);
 
         SettingsData.SetValue("PEDEYECOLOR", "EYECOLOR", CustomPedData.GetValue<int>("PEDEYECOLOR", "EYECOLOR", 0));
         SettingsData.SetValue("PEDHAIRCOLOR", "COLOR1", CustomPedData.GetValue<int>("PEDHAIRCOLOR", "COLOR1", 0));
@@ -1879,8 +1877,8 @@ public class SaveGameMenu : Script
         {
             // File.Create returns an open stream. It is closed at once so the file can be loaded
             // below.
-            System.IO.FileStream tamer = System.IO.File.Create(filepath);
-            tamer.Close();
+            System.IO.FileStream file = System.IO.File.Create(filepath);
+            file.Close();
         }
 
         SettingsData = ScriptSettings.Load(@"scripts/SaveGame.ini");
@@ -1892,10 +1890,8 @@ public class SaveGameMenu : Script
             {
                 foreach (var key in section.Value.Keys)
                 {
-                    string Sectionname = section.Key.ToString();
-                    string Key = key.ToString();
                     dynamic value = null;
-                    CustomPedData.SetValue(Sectionname, Key, SettingsData.GetValue(Sectionname, Key, value));
+                    CustomPedData.SetValue(section.Key, key, SettingsData.GetValue(section.Key, key, value));
                 }
             }
         }
@@ -1911,19 +1907,19 @@ public class SaveGameMenu : Script
     /// </summary>
     internal List<dynamic> GetAllPathFiles(string folderPath)
     {
-        List<dynamic> markerList = new List<dynamic>();
+        List<dynamic> fileNames = new List<dynamic>();
 
         if (System.IO.Directory.Exists(folderPath))
         {
             string[] iniFiles = System.IO.Directory.GetFiles(folderPath, "*.ini");
             foreach (string filePath in iniFiles)
             {
-                string markerName = System.IO.Path.GetFileNameWithoutExtension(filePath);
-                markerList.Add(markerName);
+                string fileName = System.IO.Path.GetFileNameWithoutExtension(filePath);
+                fileNames.Add(fileName);
             }
         }
 
-        return markerList;
+        return fileNames;
     }
 
 
@@ -1947,7 +1943,7 @@ public class SaveGameMenu : Script
     internal static string[] compName = new string[12] { "Head", "Beard", "Hair", "Torso", "Legs", "Hands", "Foot", "Teeth/Scarf/Necklace/Bracelets", "Accessories/Tops", "Task/Armor", "Decals and mask", "Auxiliary parts for torso" };
     internal static string[] propName = new string[5] { "Hats", "Glasses", "Ear pieces", "Watches", "Bangles" };
 
-    internal static UIMenuListItem Eyecolor, HairDecal1, HairDecal2;
+    internal static UIMenuListItem Eyecolor, HairColor1, HairColor2;
 
     /// <summary>
     /// The keys are the menu row labels. Handlers look entries up by item text, so a key must match
